@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
@@ -24,6 +25,33 @@ namespace chopstickTraining
 {
     public partial class SceneGame : Form
 	{
+		private int limitTimes;       // 終了までの回答数
+		private int limitQueTime;     // 1問あたりの時間制限（秒）
+		private int limitAllQueTime;  // 全体の時間制限（分）
+		internal Question[] question; // questions.json の二問
+		private Random rnd = new Random();
+		private Bitmap[] foodStack = { Properties.Resources.meat };
+		private Bitmap[] foodCookedStack = { Properties.Resources.meat_cooked };
+		private Bitmap food;
+		private Bitmap foodCooked;
+		// 大きさ（0:手 1:食べ物）：幅は画像の倍率、高さはpicMovieの高さに対する割合
+		private Dictionary<string, double> scale = new Dictionary<string, double> { { "0_width", 1 }, { "0_height", 0.38 }, { "1_width", 1 }, { "1_height", 0.05 } };
+		private string answerInput = "";  // 箸から届いた最新のテキスト
+		private bool bluetoothStop = true;
+		private bool timeStop = true;
+		private bool answerStop = true;
+		private string userId;
+		private string token;
+
+		public SceneGame(string userId, string token)
+		{
+			InitializeComponent();
+			EnableDoubleBuffer(picMovie);
+			this.userId = userId;
+			this.token = token;
+			question = JsonConvert.DeserializeObject<Question[]>(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "questions.json")));
+		}
+
 		public void restart(int limitTimes, int limitQueTime, int limitAllQueTime){
 			loadBackgroundImage(1);
 
