@@ -8,5 +8,6 @@ namespace chopstickTraining
         private static readonly KeyValueConfigurationCollection settings = ConfigurationManager.OpenExeConfiguration(typeof(Common).Assembly.Location).AppSettings.Settings;
 
         public static string apiUrl = settings["apiUrl"].Value;                     // 訓練サーバー（/ で終わる）
+        public static string bluetoothAddress = settings["bluetoothAddress"].Value; // 箸のBluetoothアドレス
     }
 }

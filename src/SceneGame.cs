@@ -50,6 +50,106 @@ namespace chopstickTraining
 			this.userId = userId;
 			this.token = token;
 			question = JsonConvert.DeserializeObject<Question[]>(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "questions.json")));
+			new Thread(receiveBluetooth) { IsBackground = true }.Start();
+		}
+
+		// 箸から触れているセンサー名（例 "A1 B2"）を受け取る
+		private void receiveBluetooth()
+		{
+			try
+			{
+				BluetoothClient client = new BluetoothClient();
+				client.Connect(new BluetoothEndPoint(BluetoothAddress.Parse(Common.bluetoothAddress), BluetoothService.SerialPort));
+				Stream stream = client.GetStream();
+				byte[] buffer = new byte[256];
+				int length;
+				while ((length = stream.Read(buffer, 0, buffer.Length)) > 0)
+				{
+					if (!bluetoothStop) { answerInput = Encoding.ASCII.GetString(buffer, 0, length); }
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show("藍牙連線發生錯誤，請確認筷子已開啟。\n\n錯誤信息:" + ex.Message, "發生錯誤", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
+		}
+
+		// 回答中の問題のステップの答えが押さえられている間、次の位置へ動かす
+		private void answerLoop()
+		{
+			while (!answerStop)
+			{
+				Question q = question[question[1].answering ? 1 : 0];
+				if (answerInput.Contains((string)q.answer1[q.curQue]) && answerInput.Contains((string)q.answer2[q.curQue]))
+				{
+					moveStep(q, q.curQue, q.curQue + 1, true);
+				}
+				bool correct = q.curQue == q.handX.Length - 1;
+				bool finished = correct || labQueTLimit.Text == "0";
+				if (finished)
+				{
+					var count = correct ? labSuccessTimes : labMissing;
+					Invoke((MethodInvoker)delegate
+					{
+						count.Text = (int.Parse(count.Text) + 1).ToString();
+						picCorrect.Visible = correct;
+						picMiss.Visible = !correct;
+					});
+					if (correct) { loadBackgroundImage(int.Parse(labSuccessTimes.Text) + 1); }
+				}
+				if (int.Parse(labSuccessTimes.Text) + int.Parse(labMissing.Text) >= limitTimes || labAllTLimit.Text == "0:00")
+				{
+					bluetoothStop = true;
+					timeStop = true;
+					answerStop = true;
+					uploadResult();
+				}
+				else if (finished)
+				{
+					// もう一つの問題へ
+					q.answering = false;
+					q = question[question[0] == q ? 1 : 0];
+					q.answering = true;
+					q.curQue = 0;
+					Invoke((MethodInvoker)delegate
+					{
+						labQuestionName.Text = q.name;
+						labQuestionStep.Text = q.step;
+						labQueTLimit.Text = limitQueTime.ToString();
+					});
+					moveStep(q, 0, 0, false);
+				}
+				Thread.Sleep(15);
+			}
+		}
+
+		// 手と食べ物を位置 from から位置 to へ動かす
+		private void moveStep(Question q, int from, int to, bool keepAnswer)
+		{
+			var img = new List<Bitmap> { Properties.Resources.hand_down, q.meatCooked[to] ? foodCooked : food };
+			moveImage(picMovie, new List<int> { 0, 1 }, img,
+				new List<double> { q.handX[from], q.meatX[from] }, new List<double> { q.handY[from], q.meatY[from] },
+				new List<double> { q.handX[to], q.meatX[to] }, new List<double> { q.handY[to], q.meatY[to] },
+				new List<double> { q.handR[from], q.meatR[from] }, new List<double> { q.handR[to], q.meatR[to] },
+				new List<double> { q.handRSpeed[from], q.meatRSpeed[from] }, keepAnswer);
+		}
+
+		// 1秒ごとに残り時間を減らす
+		private void countDown()
+		{
+			while (!timeStop)
+			{
+				Thread.Sleep(1000);
+				if (timeStop) { break; }
+				Invoke((MethodInvoker)delegate
+				{
+					int queTime = int.Parse(labQueTLimit.Text);
+					if (queTime > 0) { labQueTLimit.Text = (queTime - 1).ToString(); }
+					string[] allTime = labAllTLimit.Text.Split(':');
+					int allSeconds = int.Parse(allTime[0]) * 60 + int.Parse(allTime[1]) - 1;
+					if (allSeconds >= 0) { labAllTLimit.Text = allSeconds / 60 + ":" + (allSeconds % 60).ToString("00"); }
+				});
+			}
 		}
 
 		public void restart(int limitTimes, int limitQueTime, int limitAllQueTime){
@@ -122,6 +222,8 @@ namespace chopstickTraining
 			bluetoothStop = false;
 			timeStop = false;
 			answerStop = false;
+			new Thread(answerLoop) { IsBackground = true }.Start();
+			new Thread(countDown) { IsBackground = true }.Start();
 		}
 	}
 }
