@@ -1,8 +1,11 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Web;
 using System.Windows.Forms;
 using Xunit;
 
@@ -100,6 +103,43 @@ namespace chopstickTraining.Tests
             Assert.Equal("0", find(form, "labSuccessTimes").Text);
             Assert.True(find(form, "picMiss").Visible);
             Assert.False(find(form, "picCorrect").Visible);
+            close(form);
+        }
+
+        [Fact]
+        public async Task FinishedSessionIsPostedToTheServer()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var server = new HttpListener();
+            server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            server.Start();
+            Common.apiUrl = "http://127.0.0.1:" + port + "/";
+            var request = server.GetContextAsync();
+
+            SceneGame form = start(1, 20);
+            send("A1 B2");
+            waitFor(() => form.question[0].curQue == 1);
+            send("A3 B4");
+            waitFor(() => request.IsCompleted);
+
+            HttpListenerContext context = await request;
+            Assert.Equal("/ews_chopstick/application", context.Request.Url.AbsolutePath);
+            var posted = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd());
+            byte[] answer = Encoding.UTF8.GetBytes("{\"status\":true}");
+            context.Response.OutputStream.Write(answer, 0, answer.Length);
+            context.Response.Close();
+            server.Stop();
+
+            Assert.Equal("addExercise", posted["method"]);
+            Assert.Equal("user7", posted["userId"]);
+            Assert.Equal("token7", posted["token"]);
+            Assert.Equal("1", posted["totalQuestion"]);
+            Assert.Equal("1", posted["finish"]);
+            Assert.Equal("0", posted["miss"]);
+            Assert.Equal("翻肉", find(form, "labQuestionName").Text);
             close(form);
         }
     }
