@@ -24,10 +24,8 @@ namespace InTheHand.Net
 
     public class BluetoothEndPoint
     {
-        public readonly BluetoothAddress Address;
-        public readonly Guid Service;
-
-        public BluetoothEndPoint(BluetoothAddress address, Guid service) { Address = address; Service = service; }
+        // the stand-in reaches the device by BLUETOOTH_STANDIN_PORT, not by address and service
+        public BluetoothEndPoint(BluetoothAddress address, Guid service) { }
     }
 }
 
