@@ -11,14 +11,11 @@ namespace chopstickTraining
     {
         private void moveImage(PictureBox pic, List<int> queId, List<Bitmap> bit, List<double> startXRatio, List<double> startYRatio, List<double> endXRatio, List<double> endYRatio, List<double> startRotateY, List<double> endRotateY, List<double> rotateIncreaseH, bool keepAnswer)
         {
-            int totalFrames;
-            int curFrame;
-
             List<List<int>> allFrameX = new List<List<int>>();
             List<List<int>> allFrameY = new List<List<int>>();
             List<List<int>> allFrameH = new List<List<int>>();
 
-            totalFrames = 0;
+            int totalFrames = 0;
             for (int i = 0; i < bit.Count; i++) {
                 int startX = (int)(pic.Width * startXRatio[i]);
                 int startY = (int)(pic.Height * startYRatio[i]);
@@ -112,7 +109,7 @@ namespace chopstickTraining
                 totalFrames = Math.Max(totalFrames, frameX.Count);
             }
 
-            for (curFrame = 0; curFrame < totalFrames; curFrame++) {
+            for (int curFrame = 0; curFrame < totalFrames; curFrame++) {
                 var frame = new Bitmap(pic.Width, pic.Height);
                 using (Graphics g = Graphics.FromImage(frame)) {
                     g.InterpolationMode = InterpolationMode.Low;

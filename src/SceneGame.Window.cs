@@ -47,8 +47,8 @@ namespace chopstickTraining
             ImageAttributes attr = new ImageAttributes();
             attr.SetColorMatrix(matrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 
-            using (Graphics gfx = Graphics.FromImage((System.Drawing.Image)bmpOut))
-               gfx.DrawImage((System.Drawing.Image)bmpIn, r, r.X, r.Y, r.Width, r.Height, GraphicsUnit.Pixel, attr);
+            using (Graphics gfx = Graphics.FromImage(bmpOut))
+               gfx.DrawImage(bmpIn, r, r.X, r.Y, r.Width, r.Height, GraphicsUnit.Pixel, attr);
             return bmpOut;
         }
         
@@ -72,17 +72,17 @@ namespace chopstickTraining
                 
                 //畫木桌
                 g.DrawImage(wood,
-                        (int)((double)bg.Width * 0),
-                        (int)((double)bg.Height * 0.73),
-                        (int)(double)(wood.Width * 1.9),
-                        (int)(double)(wood.Height * 1.5));
+                        (int)(bg.Width * 0),
+                        (int)(bg.Height * 0.73),
+                        (int)(wood.Width * 1.9),
+                        (int)(wood.Height * 1.5));
 
                 //畫飯堡
                 g.DrawImage(hot_plate,
-                        (int)((double)bg.Width * 0.25),
-                        (int)((double)bg.Height * 0.73),
-                        (int)(double)(hot_plate.Width * 1.3),
-                        (int)(double)(hot_plate.Height * 1.4));
+                        (int)(bg.Width * 0.25),
+                        (int)(bg.Height * 0.73),
+                        (int)(hot_plate.Width * 1.3),
+                        (int)(hot_plate.Height * 1.4));
 
                 //碟的初始排列
                 double[] arrange = { 0.55, 0.68, 0.81 };
@@ -120,10 +120,10 @@ namespace chopstickTraining
 
                     //畫碟
                     g.DrawImage(littlePlate,
-                            (int)((double)bg.Width * x),
-                            (int)((double)bg.Height * (0.82 - (z * 0.015))),
-                            (int)(double)(littlePlate.Width * 0.72),
-                            (int)(double)(littlePlate.Height * 0.75));
+                            (int)(bg.Width * x),
+                            (int)(bg.Height * (0.82 - (z * 0.015))),
+                            (int)(littlePlate.Width * 0.72),
+                            (int)(littlePlate.Height * 0.75));
                 }
             }
             
@@ -152,7 +152,7 @@ namespace chopstickTraining
                 TimeSpan exerciseTime = timeOfAll - IntervalTime;
                 
                 
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create((Common.apiUrl).ToLower().ToString() + "ews_chopstick/application");
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Common.apiUrl.ToLower() + "ews_chopstick/application");
 
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded;charset=utf8";
@@ -163,10 +163,10 @@ namespace chopstickTraining
                 nvc.Add("totalQuestion", limitTimes.ToString());
                 nvc.Add("totalSecond", (limitAllQueTime * 60).ToString()); //限制的總時間
                 nvc.Add("everySecond", limitQueTime.ToString()); //每題做的時間
-                nvc.Add("finish", labSuccessTimes.Text.ToString()); //練習次數
-                nvc.Add("miss", labMissing.Text.ToString());
+                nvc.Add("finish", labSuccessTimes.Text); //練習次數
+                nvc.Add("miss", labMissing.Text);
                 nvc.Add("duration", exerciseTime.TotalSeconds.ToString()); //練習的總時間
-                nvc.Add("token", token.ToString());
+                nvc.Add("token", token);
 
                 byte[] requestByte = Encoding.UTF8.GetBytes(nvc.ToString());
 
@@ -184,7 +184,7 @@ namespace chopstickTraining
             }
             catch (Exception ex)
             {
-                MessageBox.Show("網絡存取資料發生錯誤，請稍後再試。 \n\n錯誤碼:PR410\n錯誤信息:" + ex.Message + "\n variable:responseStr:" + responseStr.ToString(), "發生錯誤", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show("網絡存取資料發生錯誤，請稍後再試。 \n\n錯誤碼:PR410\n錯誤信息:" + ex.Message + "\n variable:responseStr:" + responseStr, "發生錯誤", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
             }
         }
@@ -203,11 +203,11 @@ namespace chopstickTraining
             picMovie.Image = null;
             picMovie.BackgroundImage = null;
             
-            if (oldMovieImg != default(Bitmap))
+            if (oldMovieImg != null)
             {
                 oldMovieImg.Dispose();
             }
-            if (oldBG != default(Image))
+            if (oldBG != null)
             {
                 oldBG.Dispose();
             }
@@ -223,7 +223,7 @@ namespace chopstickTraining
             //SC_RESTORE ：還原
             if (m.Msg == 0x112)      // WM_SYSCOMMAND
             {
-                int uMsg = (int)m.WParam.ToInt32() & 0xFFF0;
+                int uMsg = m.WParam.ToInt32() & 0xFFF0;
                 
                 if (uMsg == 0xF010 //SC_MOVE 移動
                     || uMsg == 0xF020//SC_MINIMIZE 最小化 

@@ -187,7 +187,7 @@ namespace chopstickTraining
 			int selectfood = rnd.Next(0,foodStack.Length);
 			food = foodStack[0];
 			foodCooked = foodCookedStack[0];
-			var img = new List<Bitmap>();
+			List<Bitmap> img;
 			if (question[correctAnswer].meatCooked[question[correctAnswer].curQue] == true)
 			{ img = new List<Bitmap> { Properties.Resources.hand_down, foodCooked }; }
 			else
