@@ -142,14 +142,14 @@ namespace chopstickTraining
             {
                 //獲取用的總時間
                 TimeSpan timeOfAll = new TimeSpan(0, limitAllQueTime, 0);
-                string[] IntervalTimeStrs = labAllTLimit.Text.Split(':');
+                string[] remainingTimeStrs = labAllTLimit.Text.Split(':');
                 
-                int min = int.Parse(IntervalTimeStrs[0]);
-                int sec = int.Parse(IntervalTimeStrs[1]);
-                TimeSpan IntervalTime = new TimeSpan(0, min, sec);
+                int min = int.Parse(remainingTimeStrs[0]);
+                int sec = int.Parse(remainingTimeStrs[1]);
+                TimeSpan remainingTime = new TimeSpan(0, min, sec);
                 
                 //計算練習時間
-                TimeSpan exerciseTime = timeOfAll - IntervalTime;
+                TimeSpan exerciseTime = timeOfAll - remainingTime;
                 
                 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Common.apiUrl.ToLower() + "ews_chopstick/application");

@@ -181,14 +181,14 @@ namespace chopstickTraining
 				labQuestionStep.Text = question[1].step;
 			}
 
-			int correctAnswer = 0;
-			if (question[1].answering == true) { correctAnswer = 1; }
+			int answeringIndex = 0;
+			if (question[1].answering == true) { answeringIndex = 1; }
 
 			int selectfood = rnd.Next(0,foodStack.Length);
 			food = foodStack[0];
 			foodCooked = foodCookedStack[0];
 			List<Bitmap> img;
-			if (question[correctAnswer].meatCooked[question[correctAnswer].curQue] == true)
+			if (question[answeringIndex].meatCooked[question[answeringIndex].curQue] == true)
 			{ img = new List<Bitmap> { Properties.Resources.hand_down, foodCooked }; }
 			else
 			{ img = new List<Bitmap> { Properties.Resources.hand_down, food }; }
@@ -198,20 +198,20 @@ namespace chopstickTraining
 
 			// 座標・回転のリストを作る（手・食べ物）
 			var x1 = new List<double>();
-			x1.Add(question[correctAnswer].handX[question[correctAnswer].curQue]);
-			x1.Add(question[correctAnswer].meatX[question[correctAnswer].curQue]);
+			x1.Add(question[answeringIndex].handX[question[answeringIndex].curQue]);
+			x1.Add(question[answeringIndex].meatX[question[answeringIndex].curQue]);
 
 			var y1 = new List<double>();
-			y1.Add(question[correctAnswer].handY[question[correctAnswer].curQue]);
-			y1.Add(question[correctAnswer].meatY[question[correctAnswer].curQue]);
+			y1.Add(question[answeringIndex].handY[question[answeringIndex].curQue]);
+			y1.Add(question[answeringIndex].meatY[question[answeringIndex].curQue]);
 
 			var r1 = new List<double>();
-			r1.Add(question[correctAnswer].handR[question[correctAnswer].curQue]);
-			r1.Add(question[correctAnswer].meatR[question[correctAnswer].curQue]);
+			r1.Add(question[answeringIndex].handR[question[answeringIndex].curQue]);
+			r1.Add(question[answeringIndex].meatR[question[answeringIndex].curQue]);
 
 			var rSpeed = new List<double>();
-			rSpeed.Add(question[correctAnswer].handRSpeed[question[correctAnswer].curQue]);
-			rSpeed.Add(question[correctAnswer].meatRSpeed[question[correctAnswer].curQue]);
+			rSpeed.Add(question[answeringIndex].handRSpeed[question[answeringIndex].curQue]);
+			rSpeed.Add(question[answeringIndex].meatRSpeed[question[answeringIndex].curQue]);
 
 
 			moveImage(picMovie, imgIndex, img, x1, y1, x1, y1, r1, r1, rSpeed, false);
